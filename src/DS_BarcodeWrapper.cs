@@ -102,28 +102,28 @@ namespace TORRADOR.Barcode
 
         public struct DS3_DS5_KEY_OPTION
         {
-            KEY_OPTION enLeft;
-            KEY_OPTION enRight;
-            KEY_OPTION enMiddle;
-            KEY_OPTION enTrigger;
+            public KEY_OPTION enLeft;
+            public KEY_OPTION enRight;
+            public KEY_OPTION enMiddle;
+            public KEY_OPTION enTrigger;
         }
 
         public struct DS7_KEY_OPTION
         {
-            KEY_OPTION enRightUp;
-            KEY_OPTION enRightDown;
-            KEY_OPTION enLeftUp;
-            KEY_OPTION enLeftDown;
-            KEY_OPTION enNaviUp;
-            KEY_OPTION enNaviDown;
-            KEY_OPTION enNaviLeft;
-            KEY_OPTION enNaviRight;
+            public KEY_OPTION enRightUp;
+            public KEY_OPTION enRightDown;
+            public KEY_OPTION enLeftUp;
+            public KEY_OPTION enLeftDown;
+            public KEY_OPTION enNaviUp;
+            public KEY_OPTION enNaviDown;
+            public KEY_OPTION enNaviLeft;
+            public KEY_OPTION enNaviRight;
         }
 
         public struct KEY_OPTION
         {
-            int nCodePage;
-            int nKeyOption;
+            public int nCodePage;
+            public int nKeyOption;
         }
 
         public enum SYMBOLOGY

@@ -136,6 +136,20 @@ public class WrapperTests : IDisposable
     }
 
     [Fact]
+    public void KeyOptions()
+    {
+        KEY_OPTION option = new KEY_OPTION { nCodePage = 1252, nKeyOption = 1 };
+        DS3_DS5_KEY_OPTION ds3 = new DS3_DS5_KEY_OPTION { enTrigger = option }, ds3Back = new DS3_DS5_KEY_OPTION();
+        DS7_KEY_OPTION ds7 = new DS7_KEY_OPTION { enNaviRight = option }, ds7Back = new DS7_KEY_OPTION();
+        Assert.Equal(SUCCESS, DSBarcodeSetDS3Keyoptions(ds3));
+        Assert.Equal(SUCCESS, DSBarcodeSetDS7Keyoptions(ds7));
+        Assert.Equal(SUCCESS, DSBarcodeGetDS3Keyoptions(ref ds3Back));
+        Assert.Equal(SUCCESS, DSBarcodeGetDS7Keyoptions(ref ds7Back));
+        Assert.Equal(ds3, ds3Back);
+        Assert.Equal(ds7, ds7Back);
+    }
+
+    [Fact]
     public void Enable()
     {
         DSBarcodeSetCallback(callback);
