@@ -25,9 +25,9 @@ public class WrapperTests : IDisposable
         {
             SYMBOLOGY symbology;
             string text;
-            Assert.Equal(SUCCESS, DSBarcodeGetSymbologyFromMsgWParam(wParam, out symbology));
+            MB_RESULT result = DSBarcodeGetSymbologyFromMsgWParam(wParam, out symbology);
             DSBarcodeGetDataFromMsgLParam(lParam, out text);
-            got.Add(msg.ToString("X") + " " + symbology + " " + text);
+            got.Add(result + " " + msg.ToString("X") + " " + symbology + " " + text);
             return IntPtr.Zero;
         };
         File.WriteAllText("scan.txt", "");
@@ -86,7 +86,7 @@ public class WrapperTests : IDisposable
         DSBarcodeSetWindow(Marshal.GetFunctionPointerForDelegate(window));
         Input("26 4006381333931\n");
         Assert.Equal(SUCCESS, DSBarcodeScanStart());
-        Assert.Equal(new[] { "400 EAN13 4006381333931" }, got);
+        Assert.Equal(new[] { "MBRES_SUCCESS 400 EAN13 4006381333931" }, got);
         SYMBOLOGY symbology;
         Assert.Equal(MB_RESULT.MBRES_ERR_PARAMETER, DSBarcodeGetSymbologyFromMsgWParam((IntPtr)83, out symbology));
         Assert.Equal(SYMBOLOGY.UNKNOWN_TYPE, symbology);
