@@ -7,10 +7,10 @@ namespace TORRADOR.Barcode
         private static Wrapper.pCallBackWithType callback = OnBarcode;
         private static bool delivered;
 
-        private static void OnBarcode(Wrapper.DS_BARCODE_WITH_TYPE DecordingData)
+        private static void OnBarcode(Wrapper.DS_BARCODE_WITH_TYPE data)
         {
             delivered = true;
-            Console.WriteLine(DecordingData.enSymbology + " " + DecordingData.strBarcode);
+            Console.WriteLine(data.enSymbology + " " + data.strBarcode);
         }
 
         public static int Main()

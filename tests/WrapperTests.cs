@@ -109,7 +109,7 @@ public class WrapperTests : IDisposable
     {
         foreach (SCAN_RESULT result in Enum.GetValues(typeof(SCAN_RESULT)))
         {
-            SND_TYPE sound = (SND_TYPE)(3 - (int)result), back = SND_TYPE.MUTE;
+            SND_TYPE sound = result == SCAN_RESULT.SCAN_SUCCESS ? SND_TYPE.VIB : SND_TYPE.SNDANDVIB, back = SND_TYPE.MUTE;
             StringBuilder path = new StringBuilder(260);
             SCAN_RESULT which = result;
             Assert.Equal(SUCCESS, DSBarcodeSetSoundType(result, sound));
@@ -178,7 +178,7 @@ public class WrapperTests : IDisposable
         Assert.Equal(new[] { "https://example.org" }, got);
         Assert.False(ean13);
         Assert.True(qr);
-        Assert.Equal(MB_RESULT.MBRES_ERR_NOT_SUPPROT_SYMBOLOGY, DSBarcodeSetSymbologyEnable((SYMBOLOGY)83, true));
+        Assert.Equal(MB_RESULT.MBRES_ERR_NOT_SUPPROT_SYMBOLOGY, DSBarcodeSetSymbologyEnable(SYMBOLOGY.USPSS4CB + 1, true));
     }
 
     [Fact]
